@@ -14,6 +14,8 @@ using System.ComponentModel;
 using System.Diagnostics;
 using System.Drawing;
 using System.Windows.Forms;
+using AppContext = Gallefen.Apps.Management.AppContext;
+using LicenseContext = Gallefen.Apps.Management.LicenseContext;
 
 internal class frmAbout : Form
 {
