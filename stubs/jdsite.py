@@ -129,7 +129,8 @@ def pick_dates(s, f):
 def areas(parent):
     """The children of the area named by the form field parent (the provinces for None), as options."""
     return lambda s, f: (''.join('<option value="%s">%s</option>' % item for item in
-                                 AREAS.get(f.get(parent, '0'), {}).items()), 'text/html; charset=utf-8')
+                                 AREAS.get(f.get(parent) if parent else 'provinces', {}).items()),
+                         'text/html; charset=utf-8')
 
 
 def admin_stock(s, f):
