@@ -12,6 +12,27 @@ namespace FastBuy.Tests
         private static int Now => (int)DateTime.Now.TimeOfDay.TotalSeconds;
 
         [Fact]
+        public void MainWindowStartsTheChosenPurchaseAndShowsItsOutput()
+        {
+            var main = Ui.Call(() => new frmMain());
+            var start = Ui.Find<Button>(main, "btnStart");
+            var output = Ui.Find<ListBox>(main, "lstOutput");
+            Ui.Do(() =>
+            {
+                main.Show();
+                Ui.Find<TextBox>(main, "txtUsername").Text = "alice";
+                Ui.Find<TextBox>(main, "txtPassword").Text = "alice123";
+                Ui.Find<TextBox>(main, "txtGoodsId").Text = "1001";
+                Ui.Find<NumericUpDown>(main, "nudInterval").Value = 1;
+                start.PerformClick();
+            });
+            Ui.WaitFor(() => start.Text == "停止");
+            Ui.WaitFor(() => start.Text == "开始");
+            Assert.StartsWith("抢购成功（订单号：", Ui.Call(() => output.Items[output.Items.Count - 1].ToString()));
+            Ui.Do(main.Close);
+        }
+
+        [Fact]
         public void ScanGoesFromOutOfStockToAnOrder()
         {
             var run = Ui.Start(new ScanningBuyBusiness(), "alice", "alice123", "1002");
