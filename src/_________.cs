@@ -639,6 +639,10 @@ internal class frmStore : Form
 			Class1.Class3[] list = client.method_14(store);
 			Invoke(new Action(delegate
 			{
+				if (cbxStore.SelectedItem != store)
+				{
+					return;
+				}
 				foreach (Class1.Class3 item in list)
 				{
 					cbxTime.Items.Add(item);
@@ -647,6 +651,10 @@ internal class frmStore : Form
 		}
 		catch
 		{
+			Invoke(new Action(delegate
+			{
+				Class9.smethod_0("加载数据失败！");
+			}));
 		}
 	}
 

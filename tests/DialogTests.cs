@@ -1,4 +1,6 @@
 using System;
+using System.Linq;
+using System.Threading;
 using System.Windows.Forms;
 using Xunit;
 
@@ -51,7 +53,12 @@ namespace FastBuy.Tests
             client.AddToShopCart("1001");
             var store = Ui.Call(() => new frmStore(client));
             Ui.Post(() => store.ShowDialog(Ui.Window));
-            Choose(store, "cbxStore", "国贸自提点（建国门外大街 8 号）");
+            // A store chosen before the first one's times have come keeps only its own times.
+            var stores = Ui.Find<ComboBox>(store, "cbxStore");
+            Ui.WaitFor(() => stores.Items.Count == 2);
+            Ui.Do(() => { stores.SelectedIndex = 0; stores.SelectedIndex = 1; });
+            Thread.Sleep(1000);
+            Assert.Equal(new[] { "明天 10:00-20:00" }, Ui.Call(() => Ui.Find<ComboBox>(store, "cbxTime").Items.Cast<object>().Select(t => t.ToString()).ToArray()));
             Choose(store, "cbxTime", "明天 10:00-20:00");
             Ui.Do(Ui.Find<Button>(store, "btnOK").PerformClick);
             Ui.WaitFor(() => !store.Visible);

@@ -129,11 +129,12 @@ namespace Gallefen.Apps.FastBuy
         /// </summary>
         public void Stop()
         {
-            if (ted != null)
+            Thread thread = ted;
+            if (thread != null)
             {
                 // Abort raises ThreadAbortException inside Proc; ted is reset by the worker, not
                 // here.
-                ted.Abort();
+                thread.Abort();
             }
         }
         #endregion
