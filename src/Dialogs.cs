@@ -3,9 +3,10 @@
  * in its constructor. frmArea is a four-level cascading region picker: choosing an entry posts to
  * the store's site for the next level, parses the returned option markup into AreaItem entries,
  * and exposes the chosen path through AreaId and AreaName after OK checks the first three levels.
- * frmStore queries the Class1 instance it is given for stores and then for pickup times per store.
+ * frmStore queries the JDWeb instance it is given for stores and then for pickup times per store.
  * Background loads hand results back to the UI thread through Invoke.
  */
+using Gallefen.Apps.JD;
 using Gallefen.Apps.Management;
 using Gallefen.Helper;
 using System;
@@ -520,7 +521,7 @@ internal class frmStore : Form
 	/// <summary>
 	/// Supplied by the caller and used for both the store and the time queries.
 	/// </summary>
-	private Class1 client;
+	private JDWeb client;
 
 	private IContainer components;
 
@@ -536,7 +537,7 @@ internal class frmStore : Form
 
 	private Button btnCancel;
 
-	public frmStore(Class1 client)
+	public frmStore(JDWeb client)
 	{
 		InitializeComponent();
 		this.client = client;
@@ -548,7 +549,7 @@ internal class frmStore : Form
 		{
 			// Valid only once OK has confirmed a store is selected; otherwise the cast yields null
 			// and the call throws.
-			return (cbxStore.SelectedItem as Class1.Class4).anvwfPqdWf();
+			return (cbxStore.SelectedItem as JDWeb.PickupStore).GetId();
 		}
 	}
 
@@ -556,7 +557,7 @@ internal class frmStore : Form
 	{
 		get
 		{
-			return (cbxTime.SelectedItem as Class1.Class3).method_0();
+			return (cbxTime.SelectedItem as JDWeb.PickupTime).GetTime();
 		}
 	}
 
@@ -594,16 +595,16 @@ internal class frmStore : Form
 		cbxTime.Items.Clear();
 		if (cbxStore.SelectedItem != null)
 		{
-			new Action<Class1.Class4>(LoadTimes).BeginInvoke((Class1.Class4)cbxStore.SelectedItem, null, null);
+			new Action<JDWeb.PickupStore>(LoadTimes).BeginInvoke((JDWeb.PickupStore)cbxStore.SelectedItem, null, null);
 		}
 	}
 
 	private void LoadStores()
 	{
-		Class1.Class4[] stores = null;
+		JDWeb.PickupStore[] stores = null;
 		try
 		{
-			stores = client.method_13();
+			stores = client.GetPickupStores();
 		}
 		catch
 		{
@@ -624,7 +625,7 @@ internal class frmStore : Form
 			}
 			else
 			{
-				foreach (Class1.Class4 item in stores)
+				foreach (JDWeb.PickupStore item in stores)
 				{
 					cbxStore.Items.Add(item);
 				}
@@ -632,18 +633,18 @@ internal class frmStore : Form
 		}));
 	}
 
-	private void LoadTimes(Class1.Class4 store)
+	private void LoadTimes(JDWeb.PickupStore store)
 	{
 		try
 		{
-			Class1.Class3[] list = client.method_14(store);
+			JDWeb.PickupTime[] list = client.GetPickupTimes(store);
 			Invoke(new Action(delegate
 			{
 				if (cbxStore.SelectedItem != store)
 				{
 					return;
 				}
-				foreach (Class1.Class3 item in list)
+				foreach (JDWeb.PickupTime item in list)
 				{
 					cbxTime.Items.Add(item);
 				}

@@ -2,7 +2,7 @@
 """Stand-in for the store's site, whose servers can't be reached here.
 
 Run it as the HTTP proxy of the program: `python3 stubs/jdsite.py [port]` (default 8123), then start
-the program with http_proxy=http://127.0.0.1:PORT. It answers the requests that JDWeb, Class1 and
+the program with http_proxy=http://127.0.0.1:PORT. It answers the requests that JDWeb and
 frmArea send to the store's hosts, from jdsite.json beside it (accounts, products, pickup sites,
 areas), and keeps sessions (by cookie), carts, stock and numbered orders in memory. A refusal is
 the JSON {"error": message}. Change a product's stock while the program runs with

@@ -1,3 +1,4 @@
+using Gallefen.Apps.JD;
 using System;
 using System.Linq;
 using System.Threading;
@@ -47,7 +48,7 @@ namespace FastBuy.Tests
         [Fact]
         public void StoreListsThePickupStoresOfTheCartAndTheirTimes()
         {
-            var client = new Class1 { Username = "alice", Password = "alice123" };
+            var client = new JDWeb { Username = "alice", Password = "alice123" };
             client.Login();
             client.ClearShopCart();
             client.AddToShopCart("1001");

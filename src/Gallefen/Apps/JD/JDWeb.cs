@@ -1,5 +1,6 @@
 using Gallefen.Helper;
 using System;
+using System.Collections;
 using System.Collections.Generic;
 using System.Drawing;
 using System.IO;
@@ -23,6 +24,54 @@ namespace Gallefen.Apps.JD
             /// 验证码文字，网站不要求验证码时为空
             /// </summary>
             public string Captcha { get; set; }
+        }
+        #endregion
+        #region 自提地址和时间
+        /// <summary>
+        /// 自提地址，显示为其名称
+        /// </summary>
+        public class PickupStore
+        {
+            private string id;
+            private string name;
+            public PickupStore(string id, string name)
+            {
+                this.id = id;
+                this.name = name;
+            }
+            /// <summary>
+            /// 自提地址的编号
+            /// </summary>
+            public string GetId()
+            {
+                return id;
+            }
+            public override string ToString()
+            {
+                return name;
+            }
+        }
+        /// <summary>
+        /// 自提时间
+        /// </summary>
+        public class PickupTime
+        {
+            private string time;
+            public PickupTime(string time)
+            {
+                this.time = time;
+            }
+            /// <summary>
+            /// 自提时间的文字
+            /// </summary>
+            public string GetTime()
+            {
+                return time;
+            }
+            public override string ToString()
+            {
+                return time;
+            }
         }
         #endregion
         #region 帐号
@@ -172,6 +221,33 @@ namespace Gallefen.Apps.JD
                 captchaInfo = SubmitOrderCaptcha();
             }
             return Convert.ToString(Post(Browser, "http://trade.jd.com/shopping/order/submitOrder.action", "checkcode", captchaInfo.Captcha)["orderId"]);
+        }
+        #endregion
+        #region 自提
+        /// <summary>
+        /// 购物车中商品的自提地址
+        /// </summary>
+        public PickupStore[] GetPickupStores()
+        {
+            List<PickupStore> list = new List<PickupStore>();
+            foreach (Dictionary<string, object> item in (IEnumerable)Post(Browser, "http://trade.jd.com/dynamic/pickup/getPickSites.action")["sites"])
+            {
+                list.Add(new PickupStore((string)item["id"], (string)item["name"]));
+            }
+            return list.ToArray();
+        }
+        /// <summary>
+        /// 自提地址的自提时间
+        /// </summary>
+        /// <param name="store">自提地址</param>
+        public PickupTime[] GetPickupTimes(PickupStore store)
+        {
+            List<PickupTime> list = new List<PickupTime>();
+            foreach (string item in (IEnumerable)Post(Browser, "http://trade.jd.com/dynamic/pickup/getPickDates.action", "siteId", store.GetId())["dates"])
+            {
+                list.Add(new PickupTime(item));
+            }
+            return list.ToArray();
         }
         #endregion
     }
