@@ -6,6 +6,7 @@
  * frmStore queries the JDWeb instance it is given for stores and then for pickup times per store.
  * Background loads hand results back to the UI thread through Invoke.
  */
+using Gallefen.Apps.FastBuy;
 using Gallefen.Apps.JD;
 using Gallefen.Apps.Management;
 using Gallefen.Helper;
@@ -281,15 +282,15 @@ internal class frmArea : Form
 	{
 		if (cbxRArea1.SelectedIndex == 0)
 		{
-			Class9.smethod_0("请选择省！");
+			Common.ShowMessage("请选择省！");
 		}
 		else if (cbxRArea2.SelectedIndex == 0)
 		{
-			Class9.smethod_0("请选择市！");
+			Common.ShowMessage("请选择市！");
 		}
 		else if (cbxRArea3.SelectedIndex == 0)
 		{
-			Class9.smethod_0("请选择区县！");
+			Common.ShowMessage("请选择区县！");
 		}
 		else
 		{
@@ -370,7 +371,7 @@ internal class frmArea : Form
 		catch (Exception ex)
 		{
 			// On any failure the box keeps only the placeholder.
-			Class9.smethod_3(ex);
+			Logger.Instance.Write(ex);
 		}
 	}
 
@@ -571,11 +572,11 @@ internal class frmStore : Form
 	{
 		if (cbxStore.SelectedItem == null)
 		{
-			Class9.smethod_0("请选择自提地址！");
+			Common.ShowMessage("请选择自提地址！");
 		}
 		else if (cbxTime.SelectedItem == null)
 		{
-			Class9.smethod_0("请选择自提时间！");
+			Common.ShowMessage("请选择自提时间！");
 		}
 		else
 		{
@@ -615,12 +616,12 @@ internal class frmStore : Form
 			{
 				// stores stays null only when the query threw; an empty array means the query
 				// succeeded with nothing available, and both cases close the dialog.
-				Class9.smethod_0("加载数据失败！");
+				Common.ShowMessage("加载数据失败！");
 				Close();
 			}
 			else if (stores.Length == 0)
 			{
-				Class9.smethod_0("当前商品或所在地区不支持上门自提，请选用其它支付方式！");
+				Common.ShowMessage("当前商品或所在地区不支持上门自提，请选用其它支付方式！");
 				Close();
 			}
 			else
@@ -654,7 +655,7 @@ internal class frmStore : Form
 		{
 			Invoke(new Action(delegate
 			{
-				Class9.smethod_0("加载数据失败！");
+				Common.ShowMessage("加载数据失败！");
 			}));
 		}
 	}

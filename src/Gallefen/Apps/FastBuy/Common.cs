@@ -20,6 +20,16 @@ namespace Gallefen.Apps.FastBuy
             return form != null && form.InvokeRequired ? (T)form.Invoke(func) : func();
         }
         #endregion
+        #region 显示提示
+        /// <summary>
+        /// 显示提示
+        /// </summary>
+        /// <param name="text">提示内容</param>
+        public static void ShowMessage(string text)
+        {
+            MessageBox.Show(text, "提示", MessageBoxButtons.OK, MessageBoxIcon.Information);
+        }
+        #endregion
         #region 显示错误
         /// <summary>
         /// 显示错误
