@@ -340,7 +340,7 @@ internal class frmArea : Form
 			string result = new HtmlBrowser().Request(parm).Content;
 			List<AreaItem> list = new List<AreaItem>();
 			int i = 0;
-			int num = 0;
+			int end = 0;
 			// Each value="..." attribute yields one item: the Id runs to the next quote, the Name
 			// is the text between the following '>' and '<', trimmed with asterisks removed; for
 			// example value="5">Hebei< gives Id "5", Name "Hebei". Malformed markup makes
@@ -349,11 +349,11 @@ internal class frmArea : Form
 			{
 				AreaItem item = new AreaItem();
 				i += 7;
-				num = result.IndexOf("\"", i);
-				item.Id = result.Substring(i, num - i);
-				i = result.IndexOf(">", num) + 1;
-				num = result.IndexOf("<", i);
-				item.Name = result.Substring(i, num - i).Trim().Replace("*", "");
+				end = result.IndexOf("\"", i);
+				item.Id = result.Substring(i, end - i);
+				i = result.IndexOf(">", end) + 1;
+				end = result.IndexOf("<", i);
+				item.Name = result.Substring(i, end - i).Trim().Replace("*", "");
 				list.Add(item);
 			}
 			// Rebuilds the list behind the placeholder and returns the selection to it, so the

@@ -147,13 +147,12 @@ namespace Gallefen.Apps.FastBuy
             JDWeb web;
             // Records that the product is already in the cart, so later in-stock passes skip
             // adding it again and only retry the order submission.
-            bool flag = false;
+            bool isAdded = false;
             // Scan counter printed zero-padded to six digits, so the 12th scan shows as 000012.
-            int num = 0;
+            int count = 0;
             try
             {
                 bool hasStock;
-                Exception ex;
                 OnStarted();
 
                 web = new JDWeb() { Username = Args.Instance.Username, Password = Args.Instance.Password };
@@ -176,39 +175,32 @@ namespace Gallefen.Apps.FastBuy
                     // The sleep comes before each check, so with ScanIntervalSeconds of 3 the
                     // first scan runs 3 seconds after setup; a value of 0 polls with no pause.
                     Thread.Sleep(Args.Instance.ScanIntervalSeconds * 1000);
-                    num++;
+                    count++;
                     try
                     {
                         hasStock = JDWeb.IsHasStock(skuidKey);
-                        OnOutput("第 " + num.ToString("D6") + " 次扫描，" + (hasStock ? "有货" : "无货"));
+                        OnOutput("第 " + count.ToString("D6") + " 次扫描，" + (hasStock ? "有货" : "无货"));
                         if (!hasStock)
                         {
                             continue;
                         }
                     }
-                    catch (Exception ex2)
+                    catch (Exception ex)
                     {
-                        ex = ex2;
                         // A failed stock check is reported with its count, and scanning continues
                         // instead of ending the thread.
-                        OnOutput(string.Concat(new string[]
-						{
-							"第 ",
-							num.ToString("D6"),
-							" 次扫描，",
-							ex.Message
-						}));
+                        OnOutput("第 " + count.ToString("D6") + " 次扫描，" + ex.Message);
                         continue;
                     }
                     try
                     {
-                        if (!flag)
+                        if (!isAdded)
                         {
                             OnOutput("添加商品...");
                             // Reached only when stock was found.
-                            flag = web.AddToShopCart(Args.Instance.GoodsId);
+                            isAdded = web.AddToShopCart(Args.Instance.GoodsId);
                         }
-                        if (!flag)
+                        if (!isAdded)
                         {
                             // Caught by the catch just below, so a failed add is reported as a
                             // failed purchase and scanning resumes.
@@ -221,9 +213,8 @@ namespace Gallefen.Apps.FastBuy
                         // error outside the two inner try blocks.
                         break;
                     }
-                    catch (Exception ex2)
+                    catch (Exception ex)
                     {
-                        ex = ex2;
                         OnOutput("抢购失败（" + ex.Message + ")");
                     }
                 }
